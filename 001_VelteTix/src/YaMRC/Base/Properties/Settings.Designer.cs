@@ -1,0 +1,34 @@
+namespace VelteTix.YaMRC.Base.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator"
+        , "9.0.0.0")]
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.SettingsBase.Synchronized(new Settings())));
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute(@"<?xml version=""1.0"" encoding=""utf-16""?>
+<ArrayOfString xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">
+  <string>LocoNet</string>
+  <string>XPressNet</string>
+  <string>P50BX</string>
+</ArrayOfString>")]
+        public global::System.Collections.Specialized.StringCollection CommandStations {
+            get {
+                return ((global::System.Collections.Specialized.StringCollection)(this["CommandStations"]));
+            }
+            set {
+                this["CommandStations"] = value;
+            }
+        }
+    }
+}

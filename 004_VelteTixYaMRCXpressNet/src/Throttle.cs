@@ -1,0 +1,106 @@
+using VelteTix.YaMRC.CommandStation;
+using VelteTix.YaMRC.Throttle;
+
+namespace VelteTix.YaMRC.XpressNet
+{
+	public class Throttle : AbstractThrottle
+	{
+
+		private CommandStation _commandStation;
+		int __address = 3;
+
+		internal Throttle(CommandStation cs)
+		{
+			_commandStation = cs;
+		}
+
+		protected override void SelectAddress(int address)
+		{
+			// XN address 0 = YaMRC address 1
+			__address = address - 1;
+		}
+
+		protected override void SetSpeed(int speed)
+		{
+			SendSpeedAndDir();
+		}
+
+		protected override void SetSpeedSteps(SpeedStep speedSteps)
+		{
+		}
+
+		protected override void SetEmergencyStop()
+		{
+		}
+
+		protected override void SetDirection(DirectionState dir)
+		{
+			SendSpeedAndDir();
+		}
+
+		protected override void SetFunctionGroup0_4(int function, FunctionState state)
+		{
+
+		}
+
+		protected override void SetFunctionGroup5_8(int function, FunctionState state)
+		{
+
+		}
+
+		protected override void SetFunctionGroup9_12(int function, FunctionState state)
+		{
+
+		}
+
+		protected override void SetFunctionGroup13_16(int function, FunctionState state)
+		{
+
+		}
+
+		protected override void SetFunctionGroup17_20(int function, FunctionState state)
+		{
+
+		}
+
+		private byte AddressHigh()
+		{
+			// Shift binds looser than the addition, so this takes the high byte plus 0xC0. For
+			// example, address 1000 (0x3E8) gives 0x300 + 0xC000 = 0xC300, which yields 0xC3.
+			return (byte)((__address & 0xFF00) + (0xC000) >> 8 & 0xFF);
+		}
+
+		private byte AddressLow()
+		{
+			return (byte)(__address & 0xFF);
+		}
+
+		private void SendSpeedAndDir()
+		{
+			// Falls back to the 128-step code when the mode matches no case.
+			byte speedStep = 0x13;
+			switch (_SpeedSteps)
+			{
+				case SpeedStep.Steps14:
+					speedStep = 0x10;
+					break;
+				case SpeedStep.Steps27:
+					speedStep = 0x11;
+					break;
+				case SpeedStep.Steps28:
+					speedStep = 0x12;
+					break;
+				case SpeedStep.Steps128:
+					speedStep = 0x13;
+					break;
+			}
+			// Bit 7 carries the direction and the low seven bits the speed. Speeds above 127 are
+			// masked. The final zero is the checksum slot.
+			_commandStation.SendPacket(new byte[] { 0xe4, speedStep, AddressHigh(), AddressLow(), (byte)((_Direction == DirectionState.Forward ? 0 : 0x80) | (_Speed & 0x7f)), 0 });
+			// heartbeat
+			_commandStation.SendPacket(new byte[] { 0xe3, 0, AddressHigh(), AddressLow(), 0 });
+		}
+
+	}
+
+}
