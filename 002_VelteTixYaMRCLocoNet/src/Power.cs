@@ -24,9 +24,9 @@ namespace VelteTix.YaMRC.LocoNet {
     }
 
     protected override void SetPower(PowerState state) {
-      if (state == PowerState.Unknown)
+      if (state == PowerState.Undetermined)
         return;
-      // Unknown is filtered above, so any state other than Off sends power on.
+      // Undetermined is filtered above, so any state other than Off sends power on.
       OpCode opcode = (state == PowerState.Off) ? OpCode.OPC_GPOFF : OpCode.OPC_GPON;
       _commandStation.SendPacket(new byte[] { (byte)opcode, 0 });
     }

@@ -19,7 +19,7 @@ namespace VelteTix.YaMRC.LocoNet {
       // Only reports with the output-on bit (0x10) set change the state, so the release packet
       // leaves it alone.
       if (id == _address && (packet[2] & 0x10) == 0x10) {
-        _State = ((packet[2] & 0x20) == 0x20) ? TurnoutState.Straight : TurnoutState.Curved;
+        _State = ((packet[2] & 0x20) == 0x20) ? TurnoutState.Thrown : TurnoutState.Closed;
         OnStateChanged(null);
       }
     }
@@ -37,7 +37,7 @@ namespace VelteTix.YaMRC.LocoNet {
       if (_address.HasValue) {
 
         byte sw1 = (byte)(_address & 0x007F);
-        byte sw2 = (byte)((_address >> 7 & 0x000F) | ((state == TurnoutState.Straight) ? 0x20 : 0x00));
+        byte sw2 = (byte)((_address >> 7 & 0x000F) | ((state == TurnoutState.Thrown) ? 0x20 : 0x00));
 
         // The coil is switched on, held for EnergizeTime, then switched off by the same request
         // without bit 0x10; the queue keeps these three steps in order.

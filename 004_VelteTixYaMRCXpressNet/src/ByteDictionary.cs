@@ -111,6 +111,7 @@ namespace VelteTix.YaMRC.XpressNet
 				_commTread.Abort();
 				_commTread.Join(1000);
 				_commTread = null;
+				_port.Close();
 				_port = null;
 				_messages.Clear();
 			}
@@ -220,7 +221,8 @@ namespace VelteTix.YaMRC.XpressNet
 			}
 			catch (Exception)
 			{ }
-			// Any other exception, including the thread abort, ends reading and closes the port.
+			// Any other exception ends reading and closes the port. A thread abort skips this, so
+			// Dispose closes the port itself.
 			try
 			{
 				_port.Close();

@@ -30,8 +30,8 @@ namespace VelteTix.YaMRC.XpressNet
 
 		protected override void SetPower(PowerState state)
 		{
-			// Hold has no packet of its own, so that request sends nothing.
-			if (state == PowerState.Hold) return;
+			// Undetermined has no packet of its own, so that request sends nothing.
+			if (state == PowerState.Undetermined) return;
 			// The trailing zero is only a slot that SendPacket overwrites with the checksum.
 			_commandStation.SendPacket(new byte[] { 0x21, (byte)(state == PowerState.Off ? 0x80 : 0x81), 0 });
 		}

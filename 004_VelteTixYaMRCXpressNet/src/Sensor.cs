@@ -26,16 +26,16 @@ namespace VelteTix.YaMRC.XpressNet
 			switch (__address % 4)
 			{
 				case 0:
-					_State = (packet[2] & 1) == 0 ? SensorState.Inactive : SensorState.Active;
+					_State = (packet[2] & 1) == 0 ? SensorState.Off : SensorState.On;
 					break;
 				case 1:
-					_State = (packet[2] & 2) == 0 ? SensorState.Inactive : SensorState.Active;
+					_State = (packet[2] & 2) == 0 ? SensorState.Off : SensorState.On;
 					break;
 				case 2:
-					_State = (packet[2] & 4) == 0 ? SensorState.Inactive : SensorState.Active;
+					_State = (packet[2] & 4) == 0 ? SensorState.Off : SensorState.On;
 					break;
 				case 3:
-					_State = (packet[2] & 8) == 0 ? SensorState.Inactive : SensorState.Active;
+					_State = (packet[2] & 8) == 0 ? SensorState.Off : SensorState.On;
 					break;
 			}
 			OnStateChanged(null);

@@ -27,7 +27,7 @@ namespace VelteTix.YaMRC.XpressNet
 			// Values 0 and 3 are not a valid position, so the state is left unchanged.
 			if (state != 0 && state!=3)
 			{
-				_State = state == 1 ? TurnoutState.Straight : TurnoutState.Curved;
+				_State = state == 1 ? TurnoutState.Thrown : TurnoutState.Closed;
 				OnStateChanged(null);
 			}
 		}
@@ -42,12 +42,12 @@ namespace VelteTix.YaMRC.XpressNet
 		protected override void SetTurnout(TurnoutState state)
 		{
 			byte high = (byte)(__address / 4);
-			// For example, address 6 (5 here) gives high 1 and low 2, and curved adds 1.
+			// For example, address 6 (5 here) gives high 1 and low 2, and closed adds 1.
 			byte low = (byte)((__address % 4)<<1);
 			// Bit 3 (0x88) switches the output on. After 150 ms, 0x80 switches it off.
-			_commandStation.SendPacket(new byte[] { 0x52, high, (byte)(0x88 + low + (state == TurnoutState.Curved ? 1 : 0)), 0 });
+			_commandStation.SendPacket(new byte[] { 0x52, high, (byte)(0x88 + low + (state == TurnoutState.Closed ? 1 : 0)), 0 });
 			System.Threading.Thread.Sleep(150);
-			_commandStation.SendPacket(new byte[] { 0x52, high, (byte)(0x80 + low + (state == TurnoutState.Curved ? 1 : 0)), 0 });
+			_commandStation.SendPacket(new byte[] { 0x52, high, (byte)(0x80 + low + (state == TurnoutState.Closed ? 1 : 0)), 0 });
 		}
 	}
 }
