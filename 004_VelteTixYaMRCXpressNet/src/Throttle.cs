@@ -27,10 +27,14 @@ namespace VelteTix.YaMRC.XpressNet
 
 		protected override void SetSpeedSteps(SpeedStep speedSteps)
 		{
+			// XpressNet carries the step mode in the speed command.
+			SendSpeedAndDir();
 		}
 
 		protected override void SetEmergencyStop()
 		{
+			// Emergency stop of this loco alone.
+			_commandStation.SendPacket(new byte[] { 0x92, AddressHigh(), AddressLow(), 0 });
 		}
 
 		protected override void SetDirection(DirectionState dir)
@@ -40,27 +44,45 @@ namespace VelteTix.YaMRC.XpressNet
 
 		protected override void SetFunctionGroup0_4(int function, FunctionState state)
 		{
-
+			// F0 in bit 4, F4-F1 in bits 3-0.
+			SendFunctionGroup(0x20, (FunctionBits(0, 1) << 4) | FunctionBits(1, 4));
 		}
 
 		protected override void SetFunctionGroup5_8(int function, FunctionState state)
 		{
-
+			SendFunctionGroup(0x21, FunctionBits(5, 4));
 		}
 
 		protected override void SetFunctionGroup9_12(int function, FunctionState state)
 		{
-
+			SendFunctionGroup(0x22, FunctionBits(9, 4));
 		}
 
 		protected override void SetFunctionGroup13_16(int function, FunctionState state)
 		{
-
+			// F13-F20 share one group, F20-F13 in bits 7-0.
+			SendFunctionGroup(0x23, FunctionBits(13, 8));
 		}
 
 		protected override void SetFunctionGroup17_20(int function, FunctionState state)
 		{
+			SendFunctionGroup(0x23, FunctionBits(13, 8));
+		}
 
+		/// <summary>
+		/// The functions from first on, one bit each from bit 0; Undetermined counts as off.
+		/// </summary>
+		private int FunctionBits(int first, int count)
+		{
+			int bits = 0;
+			for (int i = 0; i != count; i++)
+				if (_Functions[first + i] == FunctionState.On) bits |= 1 << i;
+			return bits;
+		}
+
+		private void SendFunctionGroup(byte group, int bits)
+		{
+			_commandStation.SendPacket(new byte[] { 0xe4, group, AddressHigh(), AddressLow(), (byte)bits, 0 });
 		}
 
 		private byte AddressHigh()
