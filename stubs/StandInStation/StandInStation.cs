@@ -150,15 +150,14 @@ namespace StandIn
 				for (int i = 0; i != count; i++)
 				{
 					byte b = buffer[i];
-					if (_locoNet && (b & 0x80) != 0)
+					if (_locoNet ? (b & 0x80) != 0 : packet.Count == 0)
 					{
-						// A LocoNet opcode starts a packet; bits 6-5 give its length, or the next byte.
+						// A packet starts. A LocoNet opcode's bits 6-5 give its length (0: the next
+						// byte does), an XpressNet header's bits 2-0 its count of data bytes.
 						packet.Clear();
-						length = new[] { 2, 4, 6, 0 }[(b >> 5) & 3];
+						length = _locoNet ? new[] { 2, 4, 6, 0 }[(b >> 5) & 3] : (b & 0x07) + 2;
 					}
-					else if (!_locoNet && packet.Count == 0)
-						length = (b & 0x07) + 2;
-					else if (_locoNet && packet.Count == 0)
+					else if (packet.Count == 0)
 						continue;
 					packet.Add(b);
 					if (length == 0 && packet.Count == 2)
