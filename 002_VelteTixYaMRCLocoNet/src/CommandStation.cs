@@ -116,9 +116,11 @@ namespace VelteTix.YaMRC.LocoNet {
     protected override TurnoutQueue TurnoutQueue {
       get { 
         // The turnout queue and its worker thread are static, so every command station shares one
-        // thread, started on first use.
-        if (_turnoutThread == null)
-          _turnoutThread = StartTurnoutThread(_turnoutQueue);
+        // thread, started on first use; the lock lets only the first caller start it.
+        lock (_turnoutQueue) {
+          if (_turnoutThread == null)
+            _turnoutThread = StartTurnoutThread(_turnoutQueue);
+        }
         return _turnoutQueue;
       }
     }
@@ -130,16 +132,21 @@ namespace VelteTix.YaMRC.LocoNet {
     #region OpCodeHandling
 
     internal void RegisterOpcode(OpCode opcode, PacketHandler handler) {
-      // Several handlers can share one opcode by being combined into a multicast delegate.
-      if (!_opcodes.ContainsKey(opcode))
-        _opcodes.Add(opcode, handler);
-      else
-        _opcodes[opcode] += handler;
+      // Several handlers can share one opcode by being combined into a multicast delegate. The
+      // reader thread looks them up, so every use of _opcodes takes its lock.
+      lock (_opcodes) {
+        if (!_opcodes.ContainsKey(opcode))
+          _opcodes.Add(opcode, handler);
+        else
+          _opcodes[opcode] += handler;
+      }
     }
 
     internal void UnregisterOpcode(OpCode opcode, PacketHandler handler) {
-      if (_opcodes.ContainsKey(opcode)) {
-        _opcodes[opcode] -= handler;
+      lock (_opcodes) {
+        if (_opcodes.ContainsKey(opcode)) {
+          _opcodes[opcode] -= handler;
+        }
       }
     }
   
@@ -205,18 +212,25 @@ namespace VelteTix.YaMRC.LocoNet {
               for (int i = 0; i != message.Count - 1; i++)
                 computedCheckSum ^= message[i];
               computedCheckSum ^= 0xFF;
-              // pass successfuly checked packets on
-              if (computedCheckSum == message[message.Count - 1])
-                FirePacketArrived(message.ToArray());
-              else
-                FirePacketError(message.ToArray());
+              // pass successfuly checked packets on; a handler's exception is reported and
+              // reading goes on
+              try {
+                if (computedCheckSum == message[message.Count - 1])
+                  FirePacketArrived(message.ToArray());
+                else
+                  FirePacketError(message.ToArray());
+              } catch (Exception e) when (!(e is ThreadAbortException)) {
+                Console.Error.WriteLine(e);
+              }
               // After a complete packet, data bytes are ignored until the next opcode.
               message.Clear();
               inMessage = false;
             }
           }
         }
-      } catch (Exception) {
+      } catch (Exception e) when (!(e is ThreadAbortException)) {
+        // An error outside the handlers, such as the port's, ends reading and is reported.
+        Console.Error.WriteLine(e);
       }
       try {
         _port.Close();
@@ -227,10 +241,14 @@ namespace VelteTix.YaMRC.LocoNet {
 
     private void OnPacketArrived(byte[] packet) {
       OpCode opCode = (OpCode)packet[0];
-      // An opcode with no handlers, or whose handlers were all removed, is ignored.
-      if (!_opcodes.ContainsKey(opCode) || _opcodes[opCode] == null)
+      // An opcode with no handlers, or whose handlers were all removed, is ignored. The handler is
+      // read once, so that one removed meanwhile is not invoked as null.
+      PacketHandler handler;
+      lock (_opcodes)
+        _opcodes.TryGetValue(opCode, out handler);
+      if (handler == null)
         return;
-      _opcodes[opCode](packet);
+      handler(packet);
     }
 
     private void Monitor(byte[] packet) {

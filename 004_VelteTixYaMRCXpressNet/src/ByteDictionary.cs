@@ -159,21 +159,26 @@ namespace VelteTix.YaMRC.XpressNet
         {
             get
             {
-                // Static queue and thread, started once on first use and shared by all instances.
-                if (_turnoutThread == null)
-                    _turnoutThread = StartTurnoutThread(_turnoutQueue);
+                // Static queue and thread, started once on first use and shared by all instances;
+                // the lock lets only the first caller start it.
+                lock (_turnoutQueue)
+                {
+                    if (_turnoutThread == null)
+                        _turnoutThread = StartTurnoutThread(_turnoutQueue);
+                }
                 return _turnoutQueue;
             }
         }
 
+		// The reader thread looks handlers up, so every use of _messages takes its lock.
 		internal void RegisterMessage(byte[] message, PacketHandler handler)
 		{
-			_messages.Add(message,handler);
+			lock (_messages) _messages.Add(message,handler);
 		}
 
 		internal void UnregisterMessage(byte[] message, PacketHandler handler)
 		{
-			_messages.Remove(message,handler);
+			lock (_messages) _messages.Remove(message,handler);
 		}
 
 		private void CommThread()
@@ -211,18 +216,28 @@ namespace VelteTix.YaMRC.XpressNet
 					{
 						byte checkSum = 0;
 						for (int i = 0; i != packet.Count - 1; i++) checkSum ^= packet[i];
-						// Packets with a bad checksum are reported and never routed to handlers.
-						if (checkSum == packet[packet.Count - 1]) FirePacketArrived(packet.ToArray());
-						else FirePacketError(packet.ToArray());
+						// Packets with a bad checksum are reported and never routed to handlers. A
+						// handler's exception is reported and reading goes on.
+						try
+						{
+							if (checkSum == packet[packet.Count - 1]) FirePacketArrived(packet.ToArray());
+							else FirePacketError(packet.ToArray());
+						}
+						catch (Exception e) when (!(e is System.Threading.ThreadAbortException))
+						{
+							Console.Error.WriteLine(e);
+						}
 						packet.Clear();
 						isStarted = false;
 					}
 				}
 			}
-			catch (Exception)
-			{ }
-			// Any other exception ends reading and closes the port. A thread abort skips this, so
-			// Dispose closes the port itself.
+			catch (Exception e) when (!(e is System.Threading.ThreadAbortException))
+			{
+				Console.Error.WriteLine(e);
+			}
+			// Any other exception, such as the port's, ends reading, is reported and closes the
+			// port. A thread abort skips this, so Dispose closes the port itself.
 			try
 			{
 				_port.Close();
@@ -234,7 +249,8 @@ namespace VelteTix.YaMRC.XpressNet
 
 		private void OnPacketArrived(byte[] packet)
 		{
-			PacketHandler h = _messages[packet];
+			PacketHandler h;
+			lock (_messages) h = _messages[packet];
 			if (h!=null) h(packet);
 		}
 

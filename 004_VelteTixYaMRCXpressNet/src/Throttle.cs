@@ -16,8 +16,8 @@ namespace VelteTix.YaMRC.XpressNet
 
 		protected override void SelectAddress(int address)
 		{
-			// XN address 0 = YaMRC address 1
-			__address = address - 1;
+			// XpressNet carries the loco address as it is, as the default of 3 above does.
+			__address = address;
 		}
 
 		protected override void SetSpeed(int speed)
@@ -87,9 +87,10 @@ namespace VelteTix.YaMRC.XpressNet
 
 		private byte AddressHigh()
 		{
-			// Shift binds looser than the addition, so this takes the high byte plus 0xC0. For
-			// example, address 1000 (0x3E8) gives 0x300 + 0xC000 = 0xC300, which yields 0xC3.
-			return (byte)((__address & 0xFF00) + (0xC000) >> 8 & 0xFF);
+			// Short addresses (below 100) have a high byte of 0. A long one takes its high byte plus
+			// 0xC0, since the shift binds looser than the addition. For example, address 1000
+			// (0x3E8) gives 0x300 + 0xC000 = 0xC300, which yields 0xC3.
+			return (byte)(__address < 100 ? 0 : (__address & 0xFF00) + (0xC000) >> 8 & 0xFF);
 		}
 
 		private byte AddressLow()

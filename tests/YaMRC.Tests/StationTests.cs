@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
@@ -51,6 +52,7 @@ namespace VelteTix.YaMRC.Tests
 			{
 				BlockingCollection<byte[]> arrived = new BlockingCollection<byte[]>(), errors = new BlockingCollection<byte[]>();
 				rig.Station.PacketArrived += arrived.Add;
+				rig.Station.PacketArrived += arrival => { throw new InvalidOperationException("a subscriber's fault"); };
 				rig.Station.PacketError += errors.Add;
 				byte[] packet = (byte[])sent.Clone();
 				packet[packet.Length - 1] = 0;

@@ -90,28 +90,31 @@ namespace VelteTix.YaMRC.Tests
 				IThrottle throttle = rig.Station.GetThrottleInstance();
 				throttle.Address = 4;
 				throttle.Speed = 20;
-				rig.Expect(0xE4, 0x13, 0xC0, 3, 0x94);
-				rig.Expect(0xE3, 0, 0xC0, 3);
+				rig.Expect(0xE4, 0x13, 0, 4, 0x94);
+				rig.Expect(0xE3, 0, 0, 4);
 				throttle.Direction = DirectionState.Forward;
-				rig.Expect(0xE4, 0x13, 0xC0, 3, 20);
-				rig.Expect(0xE3, 0, 0xC0, 3);
+				rig.Expect(0xE4, 0x13, 0, 4, 20);
+				rig.Expect(0xE3, 0, 0, 4);
 				throttle.SpeedSteps = SpeedStep.Steps28;
-				rig.Expect(0xE4, 0x12, 0xC0, 3, 20);
-				rig.Expect(0xE3, 0, 0xC0, 3);
+				rig.Expect(0xE4, 0x12, 0, 4, 20);
+				rig.Expect(0xE3, 0, 0, 4);
 				throttle.EmergencyStop();
-				rig.Expect(0x92, 0xC0, 3);
+				rig.Expect(0x92, 0, 4);
 				throttle.Light = FunctionState.On;
-				rig.Expect(0xE4, 0x20, 0xC0, 3, 0x10);
+				rig.Expect(0xE4, 0x20, 0, 4, 0x10);
 				throttle.Functions[3] = FunctionState.On;
-				rig.Expect(0xE4, 0x20, 0xC0, 3, 0x14);
+				rig.Expect(0xE4, 0x20, 0, 4, 0x14);
 				throttle.Functions[6] = FunctionState.On;
-				rig.Expect(0xE4, 0x21, 0xC0, 3, 0x02);
+				rig.Expect(0xE4, 0x21, 0, 4, 0x02);
 				throttle.Functions[12] = FunctionState.On;
-				rig.Expect(0xE4, 0x22, 0xC0, 3, 0x08);
+				rig.Expect(0xE4, 0x22, 0, 4, 0x08);
 				throttle.Functions[13] = FunctionState.On;
-				rig.Expect(0xE4, 0x23, 0xC0, 3, 0x01);
+				rig.Expect(0xE4, 0x23, 0, 4, 0x01);
 				throttle.Functions[20] = FunctionState.On;
-				rig.Expect(0xE4, 0x23, 0xC0, 3, 0x81);
+				rig.Expect(0xE4, 0x23, 0, 4, 0x81);
+				throttle.Address = 1000;
+				throttle.EmergencyStop();
+				rig.Expect(0x92, 0xC3, 0xE8);
 			}
 		}
 	}
