@@ -50,7 +50,7 @@ namespace VelteTix.YaMRC.LocoNet {
 
     private SerialPort _port;
 
-    private Thread _commTread;
+    private Thread _commThread;
 
     private OpCodeDictionary _opcodes = new OpCodeDictionary();
 
@@ -60,18 +60,18 @@ namespace VelteTix.YaMRC.LocoNet {
       // console.
       PacketArrived += Monitor;
       _port = Communication.CommPort(options);
-      _commTread = new Thread(CommThread);
-      _commTread.IsBackground = true;
-      _commTread.Start();
+      _commThread = new Thread(CommThread);
+      _commThread.IsBackground = true;
+      _commThread.Start();
     }
 
     public override void Dispose() {
       if (_port != null) {
         // The reader thread blocks in ReadByte, so it is aborted before the port it uses is
         // closed.
-        _commTread.Abort();
-        _commTread.Join(1000);
-        _commTread = null;
+        _commThread.Abort();
+        _commThread.Join(1000);
+        _commThread = null;
         _port.Close();
         _port.Dispose();
         _port = null;

@@ -9,7 +9,7 @@ namespace VelteTix.YaMRC.XpressNet
 
 		static System.Threading.Thread _turnoutThread;
 		private System.IO.Ports.SerialPort  _port;
-		private System.Threading.Thread _commTread;
+		private System.Threading.Thread _commThread;
 		private ByteDictionary _messages=new ByteDictionary();
 		public CommandStation(string options)
 		{
@@ -17,9 +17,9 @@ namespace VelteTix.YaMRC.XpressNet
 			_port = Util.Communication.CommPort(options);
 
 			// Background thread, so it never keeps the process alive.
-			_commTread = new System.Threading.Thread(CommThread);
-			_commTread.IsBackground = true;
-			_commTread.Start();
+			_commThread = new System.Threading.Thread(CommThread);
+			_commThread.IsBackground = true;
+			_commThread.Start();
 			RegisterMessage(new byte[] { 0x01, 0x03 }, TransmissionErrorHandler);
 			RegisterMessage(new byte[] { 0x61, 0x80 }, TransmissionErrorHandler);
 		}
@@ -28,9 +28,9 @@ namespace VelteTix.YaMRC.XpressNet
 		{
 			if (_port != null)
 			{
-				_commTread.Abort();
-				_commTread.Join(1000);
-				_commTread = null;
+				_commThread.Abort();
+				_commThread.Join(1000);
+				_commThread = null;
 				_port.Close();
 				_port = null;
 				_messages.Clear();

@@ -7,7 +7,7 @@ namespace VelteTix.YaMRC.XpressNet
 	{
 
 		private CommandStation _commandStation;
-		private int? __address=null;
+		private int? _address=null;
 
 		internal Sensor(CommandStation cs)
 		{
@@ -19,11 +19,11 @@ namespace VelteTix.YaMRC.XpressNet
 		{
 			// Each feedback byte reports eight sensors, four per nibble. Bit 4 tells which half,
 			// so addresses with address % 8 of 4 to 7 need 0x10.
-			int i = ((__address % 8) & 0x4) == 0 ? 0 : 0x10;
+			int nibble = ((_address % 8) & 0x4) == 0 ? 0 : 0x10;
 			// Bit 6 must be set here for sensor data. The other nibble belongs to other sensors.
-			if (((packet[2] & 0x40) == 0) || ((packet[2] & 0x10) != i))
+			if (((packet[2] & 0x40) == 0) || ((packet[2] & 0x10) != nibble))
 				return;
-			switch (__address % 4)
+			switch (_address % 4)
 			{
 				case 0:
 					_State = (packet[2] & 1) == 0 ? SensorState.Off : SensorState.On;
@@ -44,10 +44,10 @@ namespace VelteTix.YaMRC.XpressNet
 		protected override void SelectAddress(int address)
 		{
 			// Moves the registration from the old group of eight to the new one.
-			if (__address != null) _commandStation.UnregisterMessage(new byte[] { 0x42, (byte)(__address / 8) }, SensorHandler);
+			if (_address != null) _commandStation.UnregisterMessage(new byte[] { 0x42, (byte)(_address / 8) }, SensorHandler);
 			// Addresses start at 1 outside and at 0 here.
-			__address = address-1;
-			_commandStation.RegisterMessage(new byte[] { 0x42, (byte)(__address / 8) }, SensorHandler);
+			_address = address-1;
+			_commandStation.RegisterMessage(new byte[] { 0x42, (byte)(_address / 8) }, SensorHandler);
 		}
 
 	}

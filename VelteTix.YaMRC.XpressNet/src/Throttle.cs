@@ -7,7 +7,7 @@ namespace VelteTix.YaMRC.XpressNet
 	{
 
 		private CommandStation _commandStation;
-		int __address = 3;
+		int _address = 3;
 
 		internal Throttle(CommandStation cs)
 		{
@@ -17,7 +17,7 @@ namespace VelteTix.YaMRC.XpressNet
 		protected override void SelectAddress(int address)
 		{
 			// XpressNet carries the loco address as it is, as the default of 3 above does.
-			__address = address;
+			_address = address;
 		}
 
 		protected override void SetSpeed(int speed)
@@ -90,12 +90,12 @@ namespace VelteTix.YaMRC.XpressNet
 			// Short addresses (below 100) have a high byte of 0. A long one takes its high byte plus
 			// 0xC0, since the shift binds looser than the addition. For example, address 1000
 			// (0x3E8) gives 0x300 + 0xC000 = 0xC300, which yields 0xC3.
-			return (byte)(__address < 100 ? 0 : (__address & 0xFF00) + (0xC000) >> 8 & 0xFF);
+			return (byte)(_address < 100 ? 0 : (_address & 0xFF00) + (0xC000) >> 8 & 0xFF);
 		}
 
 		private byte AddressLow()
 		{
-			return (byte)(__address & 0xFF);
+			return (byte)(_address & 0xFF);
 		}
 
 		private void SendSpeedAndDir()

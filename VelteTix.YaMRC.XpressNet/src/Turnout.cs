@@ -7,7 +7,7 @@ namespace VelteTix.YaMRC.XpressNet
 	{
 
 		private CommandStation _commandStation;
-		private int? __address=null;
+		private int? _address=null;
 
 		internal Turnout(CommandStation cs)
 		{
@@ -17,12 +17,12 @@ namespace VelteTix.YaMRC.XpressNet
 		private void TurnoutHandler(byte[] packet)
 		{
 			// Each group byte covers four turnouts, two per nibble, and bit 4 selects the nibble.
-			int i = ((__address % 4) & 0x2) == 0 ? 0 : 0x10;
+			int nibble = ((_address % 4) & 0x2) == 0 ? 0 : 0x10;
 			// Bit 6 set marks sensor data, which turnouts ignore.
-			if ((packet[2] & 0x40) != 0 || (packet[2] & 0x10) != i)
+			if ((packet[2] & 0x40) != 0 || (packet[2] & 0x10) != nibble)
 				return;
 			int state=0;
-			if ((__address % 4 & 1) == 0) state = packet[2] & 3;
+			if ((_address % 4 & 1) == 0) state = packet[2] & 3;
 			else state = (packet[2] & 0x0C) >> 2;
 			// Values 0 and 3 are not a valid position, so the state is left unchanged.
 			if (state != 0 && state!=3)
@@ -34,16 +34,16 @@ namespace VelteTix.YaMRC.XpressNet
 
 		protected override void SelectAddress(int address)
 		{
-			if (__address != null) _commandStation.UnregisterMessage(new byte[] { 0x42, (byte)(__address / 4) }, TurnoutHandler);
-			__address = address-1;
-			_commandStation.RegisterMessage(new byte[] { 0x42, (byte)(__address / 4) }, TurnoutHandler);
+			if (_address != null) _commandStation.UnregisterMessage(new byte[] { 0x42, (byte)(_address / 4) }, TurnoutHandler);
+			_address = address-1;
+			_commandStation.RegisterMessage(new byte[] { 0x42, (byte)(_address / 4) }, TurnoutHandler);
 		}
 
 		protected override void SetTurnout(TurnoutState state)
 		{
-			byte high = (byte)(__address / 4);
+			byte high = (byte)(_address / 4);
 			// For example, address 6 (5 here) gives high 1 and low 2, and closed adds 1.
-			byte low = (byte)((__address % 4)<<1);
+			byte low = (byte)((_address % 4)<<1);
 			// Bit 3 (0x88) switches the output on. After 150 ms, 0x80 switches it off.
 			_commandStation.SendPacket(new byte[] { 0x52, high, (byte)(0x88 + low + (state == TurnoutState.Closed ? 1 : 0)), 0 });
 			System.Threading.Thread.Sleep(150);
