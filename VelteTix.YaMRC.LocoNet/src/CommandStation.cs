@@ -102,7 +102,7 @@ namespace VelteTix.YaMRC.LocoNet {
     public override void SendPacket(byte[] packet) {
       byte checkSum = 0x00;
       for (int i = 0; i != packet.Length - 1; i++)
-        checkSum ^= (byte)packet[i];
+        checkSum ^= packet[i];
       // The checksum makes the XOR of every byte, checksum included, equal 0xFF.
       checkSum ^= 0xFF;
 

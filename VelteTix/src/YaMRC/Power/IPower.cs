@@ -38,13 +38,13 @@ namespace VelteTix.YaMRC.Power
 
     }
 
+    /// <summary>
+    /// Undetermined must stay distinct from Off, because a station may simply be unable to
+    /// report power.
+    /// </summary>
     public enum PowerState
     {
         Off,
-        /// <summary>
-        /// Undetermined must stay distinct from Off, because a station may simply be unable to
-        /// report power.
-        /// </summary>
         On,
         /// <summary>
         /// This indicates that the command station could not determine the power state. Some command
